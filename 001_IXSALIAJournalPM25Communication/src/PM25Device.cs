@@ -259,7 +259,7 @@ namespace IXSALIA.Journal.PM25.Communication
 
         private void ResetMeasureData()
         {
-            StopReadingLiveValuesAsync();
+            StopReadingLiveValuesAsync().Wait();
             while (IsReading)
             {
                 Thread.Sleep(100);
@@ -372,7 +372,7 @@ namespace IXSALIA.Journal.PM25.Communication
 
         public void PerformFactoryReset()
         {
-            StopReadingLiveValuesAsync();
+            StopReadingLiveValuesAsync().Wait();
             while (IsReading)
             {
                 Thread.Sleep(100);
@@ -491,7 +491,7 @@ namespace IXSALIA.Journal.PM25.Communication
 
         public void StartBootloader()
         {
-            StopReadingLiveValuesAsync();
+            StopReadingLiveValuesAsync().Wait();
             while (IsReading)
             {
                 Thread.Sleep(100);
