@@ -4,8 +4,12 @@
  * PM25Device.Connect(PortName) talks to it through System.IO.Ports.
  *   V firmware version, N serial number, L amount of data tuples, R read data sets,
  *   D reset measured data, X factory reset, ! start bootloader, S / E start / stop live values.
+ * In its bootloader it takes a length frame (4 bytes, little-endian) and the image in frames of
+ * 64 bytes, answers 0x06 to each frame and keeps the image; it cannot decrypt it, so its firmware
+ * version stays. After the image's last byte it answers commands again.
  */
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -43,6 +47,7 @@ namespace PM25DeviceStandIn
         private readonly Random random = new Random();
         private volatile bool streaming;
         private volatile bool disposed;
+        private List<byte> bootloaderInput;
 
         public SensorStandIn(string firmwareVersion = "1.04", string serialNumber = "0815A1B2",
                                  int dataSetCount = 2, int tuplesPerDataSet = 5)
@@ -81,6 +86,9 @@ namespace PM25DeviceStandIn
         /// <summary>The stored data sets: per set number its data tuple lines.</summary>
         public SortedDictionary<int, List<string>> DataSets { get; private set; }
 
+        /// <summary>The last firmware image received in the bootloader.</summary>
+        public byte[] ReceivedFirmware { get; private set; }
+
         /// <summary>The values of every live block sent, in order.</summary>
         public List<float[]> SentLiveValues { get; private set; }
 
@@ -117,9 +125,13 @@ namespace PM25DeviceStandIn
 
         private void Send(string text)
         {
+            Send(Encoding.UTF8.GetBytes(text));
+        }
+
+        private void Send(byte[] bytes)
+        {
             lock (writeLock)
             {
-                var bytes = Encoding.UTF8.GetBytes(text);
                 master.Write(bytes, 0, bytes.Length);
                 master.Flush();
             }
@@ -132,7 +144,14 @@ namespace PM25DeviceStandIn
             {
                 while (!disposed && master.Read(buffer, 0, 1) == 1)
                 {
-                    Answer((char) buffer[0]);
+                    if (bootloaderInput != null)
+                    {
+                        ReceiveFirmware(buffer[0]);
+                    }
+                    else
+                    {
+                        Answer((char) buffer[0]);
+                    }
                 }
             }
             catch (IOException)
@@ -171,6 +190,7 @@ namespace PM25DeviceStandIn
                     Send(command + "\n");
                     break;
                 case '!':
+                    bootloaderInput = new List<byte>();
                     Send("!\n");
                     break;
                 case 'S':
@@ -179,6 +199,28 @@ namespace PM25DeviceStandIn
                 case 'E':
                     streaming = false;
                     break;
+            }
+        }
+
+        private void ReceiveFirmware(byte value)
+        {
+            bootloaderInput.Add(value);
+            int imageBytes = bootloaderInput.Count - 4;
+            if (imageBytes < 0)
+            {
+                return;
+            }
+
+            int imageLength = BinaryPrimitives.ReadInt32LittleEndian(bootloaderInput.ToArray());
+            if (imageBytes % 64 == 0 || imageBytes == imageLength)
+            {
+                Send(new byte[] {0x06});
+            }
+
+            if (imageBytes == imageLength)
+            {
+                ReceivedFirmware = bootloaderInput.Skip(4).ToArray();
+                bootloaderInput = null;
             }
         }
 
