@@ -211,7 +211,7 @@ namespace PM25DeviceStandIn
                 return;
             }
 
-            int imageLength = BinaryPrimitives.ReadInt32LittleEndian(bootloaderInput.ToArray());
+            int imageLength = BinaryPrimitives.ReadInt32LittleEndian(CollectionsMarshal.AsSpan(bootloaderInput));
             if (imageBytes % 64 == 0 || imageBytes == imageLength)
             {
                 Send(new byte[] {0x06});

@@ -35,8 +35,7 @@ namespace IXSALIA.Journal.PM25.Tests
         public async Task SendsTheImageToTheBootloader()
         {
             using var standIn = new SensorStandIn("1.04");
-            var device = new PM25Device();
-            device.Connect(standIn.PortName);
+            using var device = PM25DeviceTests.Connect(standIn);
             var image = new byte[200];
             new Random(7).NextBytes(image);
             var progress = new List<int>();
@@ -48,15 +47,13 @@ namespace IXSALIA.Journal.PM25.Tests
             Assert.Equal(new[] {32, 64, 96, 100}, progress);
             Assert.Equal(image, standIn.ReceivedFirmware);
             Assert.Equal("1.04", device.ReadFirmwareVersion());
-            device.Disconnect();
         }
 
         [Fact]
         public async Task AnUpdateWithoutTheBootloaderEndsWithAnError()
         {
             using var standIn = new SensorStandIn();
-            var device = new PM25Device();
-            device.Connect(standIn.PortName);
+            using var device = PM25DeviceTests.Connect(standIn);
 
             // out of the bootloader the sensor takes the length frame's first byte, 86 = 'V', as a command
             var result = await Update(device, new byte[86], new List<int>());
@@ -64,7 +61,6 @@ namespace IXSALIA.Journal.PM25.Tests
             Assert.IsType<IOException>(result.Error);
             Assert.Contains("frame 0", result.Error.Message);
             Assert.Null(standIn.ReceivedFirmware);
-            device.Disconnect();
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace IXSALIA.Journal.PM25.Tests
     /// </summary>
     public class PM25DeviceTests
     {
-        private static PM25Device Connect(SensorStandIn standIn)
+        internal static PM25Device Connect(SensorStandIn standIn)
         {
             var device = new PM25Device();
             device.Connect(standIn.PortName);

@@ -2,7 +2,6 @@ using System;
 using System.Buffers.Binary;
 using System.ComponentModel;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using IXSALIA.Journal.PM25.Utils.Logging;
 
@@ -74,8 +73,9 @@ namespace IXSALIA.Journal.PM25.Communication.FirmwareUpdate
 
                 for (int offset = 0; offset < image.Length; offset += FrameSize)
                 {
-                    SendFrame(offset / FrameSize + 1, image.Skip(offset).Take(FrameSize).ToArray());
-                    int percent = (int) ((long) Math.Min(offset + FrameSize, image.Length) * 100 / image.Length);
+                    int end = Math.Min(offset + FrameSize, image.Length);
+                    SendFrame(offset / FrameSize + 1, image[offset..end]);
+                    int percent = (int) ((long) end * 100 / image.Length);
                     if (ProgressChanged != null)
                     {
                         ProgressChanged(this, new ProgressChangedEventArgs(percent, null));
