@@ -192,7 +192,7 @@ namespace IXSALIA.Journal.PM25SW.UI.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The firmware update could be performed successfully..
+        ///   Looks up a localized string similar to The firmware update could not be performed successfully..
         /// </summary>
         internal static string FirmwareUpdateCouldNotBePerformed {
             get {

@@ -54,10 +54,9 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel.PerformFirmwareUpdate.Command
                         }
                         else
                         {
-                            string text =
-                                Properties.Resources.
-                                    FirmwareUpdateWasPerformedSuccessfullyWithReadVersion +
-                                prevTask.Result;
+                            string text = string.Format(
+                                Properties.Resources.FirmwareUpdateWasPerformedSuccessfullyWithReadVersion,
+                                prevTask.Result);
                             MessageBoxUtils.ShowInformation(text);
                         }
                         CloseWindow();
