@@ -233,6 +233,26 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel
         #endregion
 
         /// <summary>
+        /// Copies the device's latest live values into the shown values.
+        /// </summary>
+        public void UpdateMeasurements()
+        {
+            Measurements measurements = Device.Measurements;
+            MCPM1_0 = measurements.MC_PM1_0;
+            MCPM2_5 = measurements.MC_PM2_5;
+            MCPM4_0 = measurements.MC_PM4_0;
+            MCPM10 = measurements.MC_PM10;
+
+            NCPM0_5 = measurements.NC_PM0_5;
+            NCPM1_0 = measurements.NC_PM1_0;
+            NCPM2_5 = measurements.NC_PM2_5;
+            NCPM4_0 = measurements.NC_PM4_0;
+            NCPM10 = measurements.NC_PM10;
+
+            TPS = measurements.TPS;
+        }
+
+        /// <summary>
         /// Copies the device's latest live values into the shown values about once a second, as long as
         /// the device is reading.
         /// </summary>
@@ -242,19 +262,7 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel
                 {
                     while (Device.IsReading)
                     {
-                        Measurements measurements = Device.Measurements;
-                        MCPM1_0 = measurements.MC_PM1_0;
-                        MCPM2_5 = measurements.MC_PM2_5;
-                        MCPM4_0 = measurements.MC_PM4_0;
-                        MCPM10 = measurements.MC_PM10;
-
-                        NCPM0_5 = measurements.NC_PM0_5;
-                        NCPM1_0 = measurements.NC_PM1_0;
-                        NCPM2_5 = measurements.NC_PM2_5;
-                        NCPM4_0 = measurements.NC_PM4_0;
-                        NCPM10 = measurements.NC_PM10;
-
-                        TPS = measurements.TPS;
+                        UpdateMeasurements();
                         Thread.Sleep(1000);
                     }
                 });

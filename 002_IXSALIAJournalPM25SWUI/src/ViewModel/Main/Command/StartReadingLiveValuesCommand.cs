@@ -38,18 +38,7 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel.Main.Command
 					}
 					else
 					{
-						viewModel.MCPM1_0 = Device.Measurements.MC_PM1_0;
-						viewModel.MCPM2_5 = Device.Measurements.MC_PM2_5;
-						viewModel.MCPM4_0 = Device.Measurements.MC_PM4_0;
-						viewModel.MCPM10  = Device.Measurements.MC_PM10;
-
-						viewModel.NCPM0_5 = Device.Measurements.NC_PM0_5;
-						viewModel.NCPM1_0 = Device.Measurements.NC_PM1_0;
-						viewModel.NCPM2_5 = Device.Measurements.NC_PM2_5;
-						viewModel.NCPM4_0 = Device.Measurements.NC_PM4_0;
-						viewModel.NCPM10  = Device.Measurements.NC_PM10;
-
-						viewModel.TPS = Device.Measurements.TPS;
+						viewModel.UpdateMeasurements();
 					}
 				}
 				);
