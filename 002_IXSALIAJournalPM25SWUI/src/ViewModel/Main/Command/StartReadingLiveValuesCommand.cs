@@ -29,6 +29,7 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel.Main.Command
 		{
 			if (viewModel.Device.IsConnected)
 			{
+				viewModel.Device.IsReading = true;
 				Task task = viewModel.Device.StartReadingLiveValuesAsync();
 				task.ContinueWith(prevTask =>
 				{
