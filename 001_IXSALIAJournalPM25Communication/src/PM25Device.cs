@@ -131,6 +131,11 @@ namespace IXSALIA.Journal.PM25.Communication
                 throw new InvalidOperationException("the device is already connected");
             }
 
+            if (serialPort != null)
+            {
+                serialPort.Dispose();
+            }
+
             serialPort = new SerialPort
                              {
                                  PortName = com,
