@@ -34,6 +34,9 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel.ExportMeasuringData
 
             viewModel.Device.ReadDataSetsAsync().ContinueWith(prevTask =>
                 {
+                    viewModel.Device.ReadDataSetProgressChanged -= ReadDataSetsProgressChanged;
+                    viewModel.Device.ReadDataSetProgressChanged -= Device_ReadDataSetProgressChanged;
+
                     if (prevTask.IsFaulted)
                     {
                         logger.Error("could not read data sets", prevTask.Exception);

@@ -35,6 +35,7 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel.Main.Command
 				{
 					if(prevTask.IsFaulted)
 					{
+						viewModel.Device.IsReading = false;
 						logger.Error("could not perform start reading live values", prevTask.Exception);
 					}
 					else

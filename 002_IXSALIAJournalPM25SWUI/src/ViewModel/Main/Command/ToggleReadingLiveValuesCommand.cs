@@ -35,7 +35,15 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel.Main.Command
             {
                 viewModel.Device.IsReading = true;
 
-                viewModel.Device.StartReadingLiveValuesAsync();
+                viewModel.Device.StartReadingLiveValuesAsync().ContinueWith(prevTask =>
+                    {
+                        if (prevTask.IsFaulted)
+                        {
+                            viewModel.Device.IsReading = false;
+                            logger.Error("could not read from device ", prevTask.Exception);
+                            MessageBoxUtils.ShowError(Properties.Resources.CannotDisconnect);
+                        }
+                    });
 
                 viewModel.UpdateMeasurementsAsync();
             }

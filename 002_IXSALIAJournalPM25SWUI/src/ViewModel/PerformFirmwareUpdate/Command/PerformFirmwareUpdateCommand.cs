@@ -4,6 +4,7 @@ using JetBrains.Annotations;
 using System.Threading.Tasks;
 using System.Windows;
 using IXSALIA.Journal.PM25.Communication;
+using IXSALIA.Journal.PM25.Utils.File;
 using IXSALIA.Journal.PM25.Utils.Logging;
 
 namespace IXSALIA.Journal.PM25SW.UI.ViewModel.PerformFirmwareUpdate.Command
@@ -22,7 +23,17 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel.PerformFirmwareUpdate.Command
 
         public override void Execute(object parameter)
         {
-            firmwareUpdateWorker = new FirmwareUpdateWorker(viewModel.Device, viewModel.FirmwareUpdateFilePath);
+            try
+            {
+                firmwareUpdateWorker = new FirmwareUpdateWorker(viewModel.Device, viewModel.FirmwareUpdateFilePath);
+            }
+            catch (InvalidFileException ex)
+            {
+                logger.Error("could not perform a firmware update", ex);
+                MessageBoxUtils.ShowError(Properties.Resources.FirmwareUpdateCouldNotBePerformed + "\n\n" + ex.Message);
+                CloseWindow();
+                return;
+            }
 
             firmwareUpdateWorker.ProgressChanged += ProgressChanged;
             firmwareUpdateWorker.RunWorkerCompleted += RunWorkerCompleted;
@@ -38,7 +49,7 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel.PerformFirmwareUpdate.Command
         {
             if (firmwareUpdateWorker.ExceptionDuringExecution != null)
             {
-                logger.Error("could not perform a firmware update", e.Error);
+                logger.Error("could not perform a firmware update", firmwareUpdateWorker.ExceptionDuringExecution);
                 MessageBoxUtils.ShowError(Properties.Resources.FirmwareUpdateCouldNotBePerformed);
                 CloseWindow();
             }
