@@ -209,7 +209,7 @@ namespace IXSALIA.Journal.PM25.Communication
 
             serialPort.BaseStream.ReadAllBytes();
             serialPort.BaseStream.WriteBytes(frame);
-            Thread.Sleep(3000);
+            Thread.Sleep(PM25ConnectionUtils.DefaultBreakBetweenWriteAndReadInMs);
             var answer = serialPort.BaseStream.ReadAllBytes();
 
             logger.Debug(String.Format("sensorserialnumber string received: {0}", answer.ToHexString()));
@@ -239,7 +239,7 @@ namespace IXSALIA.Journal.PM25.Communication
             
             serialPort.BaseStream.ReadAllBytes();
             serialPort.BaseStream.WriteBytes(frame);
-            Thread.Sleep(3000);
+            Thread.Sleep(PM25ConnectionUtils.DefaultBreakBetweenWriteAndReadInMs);
             var answer = serialPort.BaseStream.ReadAllBytes();
 
             logger.Debug(String.Format("raw firmware version string received: {0}", answer.ToHexString()));
@@ -314,7 +314,7 @@ namespace IXSALIA.Journal.PM25.Communication
 
             serialPort.BaseStream.ReadAllBytes();
             serialPort.BaseStream.WriteBytes(frame);
-            Thread.Sleep(3000);
+            Thread.Sleep(PM25ConnectionUtils.DefaultBreakBetweenWriteAndReadInMs);
 
             var lastDataReception = DateTime.Now;
             var dataSetReader = new DataSetReader();
@@ -411,7 +411,7 @@ namespace IXSALIA.Journal.PM25.Communication
             byte[] frame = new[]{(byte)76};
             serialPort.BaseStream.ReadAllBytes();
             serialPort.BaseStream.WriteBytes(frame);
-            Thread.Sleep(3000);
+            Thread.Sleep(PM25ConnectionUtils.DefaultBreakBetweenWriteAndReadInMs);
             var answer = serialPort.BaseStream.ReadAllBytes();
 
             var rawData = Encoding.UTF8.GetString(answer.ToArray());
@@ -506,7 +506,7 @@ namespace IXSALIA.Journal.PM25.Communication
             frame[0] = 33;
             serialPort.BaseStream.ReadAllBytes();
             serialPort.BaseStream.WriteBytes(frame);
-            Thread.Sleep(3000);
+            Thread.Sleep(PM25ConnectionUtils.DefaultBreakBetweenWriteAndReadInMs);
             var answer = serialPort.BaseStream.ReadAllBytes();
 
             if (!answer.Any() || answer.First() != 33)
