@@ -184,14 +184,14 @@ namespace IXSALIA.Journal.PM25.Communication
 
         public byte Read()
         {
-            var tmp = serialPort.ReadByte();
+            var readByte = serialPort.ReadByte();
 
-            if (tmp == -1)
+            if (readByte == -1)
             {
                 throw new IOException("the single byte could not be read");
             }
 
-            return (byte)tmp;
+            return (byte)readByte;
         }
 
         public Task<string> ReadFirmwareVersionAsync()
@@ -426,9 +426,9 @@ namespace IXSALIA.Journal.PM25.Communication
                 throw new IOException("the amount of data tuples could not be gotten");
             }
 
-            var vBytes = answer.Count() - 14 - 1;
-            var dataTupelsAsAscii = new byte[vBytes];
-            Array.Copy(answer.ToArray(), 14, dataTupelsAsAscii, 0, vBytes);
+            var dataTupelsAsAsciiLength = answer.Count() - 14 - 1;
+            var dataTupelsAsAscii = new byte[dataTupelsAsAsciiLength];
+            Array.Copy(answer.ToArray(), 14, dataTupelsAsAscii, 0, dataTupelsAsAsciiLength);
             return int.Parse(Encoding.UTF8.GetString(dataTupelsAsAscii));
         }
 
@@ -442,14 +442,12 @@ namespace IXSALIA.Journal.PM25.Communication
 
             while(isReading)
             {
-                string ss = "";
                 var answer = serialPort.BaseStream.ReadAllBytes();
-                ss = Encoding.UTF8.GetString(answer.ToArray());
-                if (ss.IndexOf("measured values:\n") != -1 && ss.IndexOf("\n\n")!=-1)
+                var rawMeasurements = Encoding.UTF8.GetString(answer.ToArray());
+                if (rawMeasurements.IndexOf("measured values:\n") != -1 && rawMeasurements.IndexOf("\n\n")!=-1)
                 {
-                    ss = Encoding.UTF8.GetString(answer.ToArray());
-                    logger.Debug(ss);
-                    Measurements = new Measurements(ss);
+                    logger.Debug(rawMeasurements);
+                    Measurements = new Measurements(rawMeasurements);
                 }
             }
 
@@ -537,7 +535,7 @@ namespace IXSALIA.Journal.PM25.Communication
 
         private void CheckForConnection()
         {
-            // plotted device was unplugged and the state must be set manually
+            // plugged device was unplugged and the state must be set manually
             if (serialPort != null && !serialPort.IsOpen)
             {
                 IsConnected = false;
