@@ -1,6 +1,5 @@
 using System;
 using JetBrains.Annotations;
-using System.Threading.Tasks;
 using IXSALIA.Journal.PM25.Communication;
 using IXSALIA.Journal.PM25.Utils.Logging;
 
@@ -30,8 +29,7 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel.Main.Command
 			if (viewModel.Device.IsConnected)
 			{
 				viewModel.Device.IsReading = true;
-				Task task = viewModel.Device.StartReadingLiveValuesAsync();
-				task.ContinueWith(prevTask =>
+				viewModel.Device.StartReadingLiveValuesAsync().ContinueWith(prevTask =>
 				{
 					if(prevTask.IsFaulted)
 					{

@@ -37,20 +37,20 @@ namespace IXSALIA.Journal.PM25SW.UI.ViewModel.Main.Command
                 return;
             }
 
-            string selectedConnectedConnection = viewModel.SelectedComPort;
+            string selectedComPort = viewModel.SelectedComPort;
             try
             {
-                viewModel.Device.Connect(selectedConnectedConnection);
+                viewModel.Device.Connect(selectedComPort);
             }
             catch (Exception ex)
             {
                 MessageBoxUtils.ShowError(Properties.Resources.CannotDisconnect);
                 logger.Error(
-                    string.Format("could not connect with device ({0})", selectedConnectedConnection), ex);
+                    string.Format("could not connect with device ({0})", selectedComPort), ex);
                 return;
             }
 
-            logger.Info(string.Format("connected with device ({0})", selectedConnectedConnection));
+            logger.Info(string.Format("connected with device ({0})", selectedComPort));
         }
 
         private void Disconnect()
